@@ -6,7 +6,6 @@
  * are read as dynamic and their fields are picked out at run time.
  */
 using System;
-using dmsCloudService.ApiClient.Requests;
 using dmsCloudService.ApiClient.Responses;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -8,7 +8,7 @@ namespace dmsCloudService.ApiClient
 	using System.Text;
 	using System.Threading.Tasks;
 	using dmsCloudService.ApiClient.Responses;
-	using dmsCloudService.Common.Enums;
+	using static dmsCloudService.Common.Enums;
 	using dmsCloudService.Common.Providers;
 	using dmsCloudService.DbLayer.Entities;
 	using Newtonsoft.Json;
