@@ -108,6 +108,8 @@ app.MapPost("/auth/jobpasswords", (JobPasswordRequest request) =>
 app.MapGet("/auth/jobpasswords/by-jobid/{jobId:int}", (int jobId) =>
     store.JobPasswords.TryGetValue(jobId, out var password) ? Results.Ok(password) : Results.NotFound());
 
+app.MapJobs(store);
+
 app.Run();
 
 record JobPasswordRequest(int JobId, Guid CompanyId);

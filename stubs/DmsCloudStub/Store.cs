@@ -15,6 +15,32 @@ namespace DmsCloudStub
         public Dictionary<Guid, List<LicenseResponse>> Licenses { get; } = [];
         public Dictionary<int, OneJobPasswordResponse> JobPasswords { get; } = [];
 
+        public Dictionary<int, CloudJobResponse> Jobs { get; } = [];
+        public Dictionary<int, CloudUnitResponse> Units { get; } = [];
+        public Dictionary<int, CloudChannelResponse> Channels { get; } = [];
+
+        /// <summary>
+        /// Takes a unit as the client sends it, its Id being the DMS id, and gives it a cloud id.
+        /// </summary>
+        public CloudUnitResponse AddUnit(CloudUnitResponse unit)
+        {
+            unit.DmsId = unit.Id;
+            unit.Id = Units.Count + 1;
+            unit.Channels = [];
+            return Units[unit.Id] = unit;
+        }
+
+        /// <summary>
+        /// Takes a channel as the client sends it, its Id being the DMS id, and gives it a cloud id.
+        /// </summary>
+        public CloudChannelResponse AddChannel(CloudUnitResponse unit, CloudChannelResponse channel)
+        {
+            channel.DmsId = channel.Id;
+            channel.Id = Channels.Count + 1;
+            unit.Channels = unit.Channels.Append(channel).ToList();
+            return Channels[channel.Id] = channel;
+        }
+
         public static List<T> ListOf<TKey, T>(Dictionary<TKey, List<T>> lists, TKey key)
         {
             return lists.TryGetValue(key, out var list) ? list : lists[key] = [];

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using dmsCloudService.ApiClient.Extensions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -40,6 +41,11 @@ namespace dmsCloudService.ApiClient.Tests
         public IAuthApiClient Auth => clients.GetRequiredService<IAuthApiClient>();
 
         public IDmsCloudApiClient Api => clients.GetRequiredService<IDmsCloudApiClient>();
+
+        public async Task<string> Token()
+        {
+            return (await Auth.GetAccessTokenByClientCredentials()).Item;
+        }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
