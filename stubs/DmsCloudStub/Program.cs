@@ -109,6 +109,8 @@ app.MapGet("/auth/jobpasswords/by-jobid/{jobId:int}", (int jobId) =>
     store.JobPasswords.TryGetValue(jobId, out var password) ? Results.Ok(password) : Results.NotFound());
 
 app.MapJobs(store);
+app.MapData(store);
+app.MapCatalog();
 
 app.Run();
 

@@ -5,11 +5,14 @@ namespace DmsCloudStub
 {
     public record Company(string Email, Guid CompanyId, bool RootUserActivated);
 
+    public record ChannelValue(int ChannelId, DateTimeOffset Time, double Value);
+
     public class Store(IConfiguration configuration)
     {
         public string ClientId { get; } = configuration["Auth:ClientId"];
         public string ClientSecret { get; } = configuration["Auth:ClientSecret"];
         public List<Company> Companies { get; } = configuration.GetSection("Companies").Get<List<Company>>() ?? [];
+        public int LimitGb { get; } = configuration.GetValue<int>("Database:LimitGb");
 
         public HashSet<string> Tokens { get; } = [];
         public Dictionary<Guid, List<LicenseResponse>> Licenses { get; } = [];
@@ -18,6 +21,11 @@ namespace DmsCloudStub
         public Dictionary<int, CloudJobResponse> Jobs { get; } = [];
         public Dictionary<int, CloudUnitResponse> Units { get; } = [];
         public Dictionary<int, CloudChannelResponse> Channels { get; } = [];
+
+        public List<ChannelValue> Values { get; } = [];
+        public Dictionary<int, List<CloudEventResponse>> Events { get; } = [];
+        public Dictionary<int, List<CloudJobPropertyResponse>> JobProperties { get; } = [];
+        public int EventCount { get; set; }
 
         /// <summary>
         /// Takes a unit as the client sends it, its Id being the DMS id, and gives it a cloud id.
