@@ -86,28 +86,14 @@ namespace DmsCloudStub
             });
 
             app.MapPost("/api/events", (EventsRequest request) =>
-            {
-                if (request.Events.Any(e => !store.Jobs.ContainsKey(e.JobId)))
+                Replace(store, request.Events, e => e.JobId, store.Events, e => e.DmsId, e => new CloudEventResponse
                 {
-                    return Results.NotFound();
-                }
-
-                foreach (var e in request.Events)
-                {
-                    var events = Store.ListOf(store.Events, e.JobId);
-                    events.RemoveAll(older => older.DmsId == e.Id);
-                    events.Add(new CloudEventResponse
-                    {
-                        Id = ++store.EventCount, DmsId = e.Id, Timestamp = e.DateTime.ToUnixTimeMilliseconds(), Text = e.EventText,
-                        Parameters = e.Parameters, Type = e.TypeOfEvent, EventState = e.EventState, MessageCode = e.MessageCode,
-                        SenderMessageId = e.SenderMessageId, SenderName = e.SenderName, SenderUId = e.SenderUid,
-                        SenderDateTimeUtc = e.SenderDateTimeUtc.ToUnixTimeMilliseconds(),
-                        ModificationDateTimeUtc = e.ModificationDateTimeUtc.ToUnixTimeMilliseconds(), IsDeleted = e.IsDeleted
-                    });
-                }
-
-                return Results.Ok();
-            });
+                    Id = ++store.EventCount, DmsId = e.Id, Timestamp = e.DateTime.ToUnixTimeMilliseconds(), Text = e.EventText,
+                    Parameters = e.Parameters, Type = e.TypeOfEvent, EventState = e.EventState, MessageCode = e.MessageCode,
+                    SenderMessageId = e.SenderMessageId, SenderName = e.SenderName, SenderUId = e.SenderUid,
+                    SenderDateTimeUtc = e.SenderDateTimeUtc.ToUnixTimeMilliseconds(),
+                    ModificationDateTimeUtc = e.ModificationDateTimeUtc.ToUnixTimeMilliseconds(), IsDeleted = e.IsDeleted
+                }));
 
             app.MapGet("/api/events/by-jobid/{jobId:int}/by-type/{type:int}", (int jobId, int type) =>
                 Feed(store, jobId, store.Events, e => (int)e.Type == type, e => e.ModificationDateTimeUtc, null, 0, int.MaxValue,
@@ -118,25 +104,11 @@ namespace DmsCloudStub
                     (events, last) => new EventWithDateTimeFormatResponse { Events = events, LastModification = last }));
 
             app.MapPost("/api/jobproperties", (JobPropertiesRequest request) =>
-            {
-                if (request.JobProperties.Any(p => !store.Jobs.ContainsKey(p.JobId)))
+                Replace(store, request.JobProperties, p => p.JobId, store.JobProperties, p => p.DmsId, p => new CloudJobPropertyResponse
                 {
-                    return Results.NotFound();
-                }
-
-                foreach (var p in request.JobProperties)
-                {
-                    var properties = Store.ListOf(store.JobProperties, p.JobId);
-                    properties.RemoveAll(older => older.DmsId == p.Id);
-                    properties.Add(new CloudJobPropertyResponse
-                    {
-                        DmsId = p.Id, JobId = p.JobId, Name = p.Property_Name, Value = p.Property_Value, Key = p.Property_Key, Internal = p._internal,
-                        IsDeleted = p.IsDeleted, ModificationDateTimeUtc = p.ModificationDateTimeUtc.ToUnixTimeMilliseconds()
-                    });
-                }
-
-                return Results.Ok();
-            });
+                    DmsId = p.Id, JobId = p.JobId, Name = p.Property_Name, Value = p.Property_Value, Key = p.Property_Key, Internal = p._internal,
+                    IsDeleted = p.IsDeleted, ModificationDateTimeUtc = p.ModificationDateTimeUtc.ToUnixTimeMilliseconds()
+                }));
 
             // Without lastModificationTimestamp, all of the job's properties.
             app.MapGet("/api/jobproperties/by-jobid/{jobId:int}", (int jobId, long? lastModificationTimestamp, int? skip, int? take) =>
@@ -149,6 +121,29 @@ namespace DmsCloudStub
                 var sizeMb = JsonSerializer.SerializeToUtf8Bytes(data, json.Value.SerializerOptions).Length / 1024d / 1024d;
                 return new DatabaseInfoResponse { SizeMb = sizeMb, SizeGb = sizeMb / 1024, LimitGb = store.LimitGb, LimitUsedPct = sizeMb / 1024 / store.LimitGb * 100 };
             });
+        }
+
+        /// <summary>
+        /// Stores each item for its job, one with the same job and DMS id replacing the older; 404
+        /// when a job is unknown.
+        /// </summary>
+        private static IResult Replace<TItem, T>(Store store, TItem[] items, Func<TItem, int> jobId, Dictionary<int, List<T>> itemsByJob,
+            Func<T, int> dmsId, Func<TItem, T> stored)
+        {
+            if (items.Any(i => !store.Jobs.ContainsKey(jobId(i))))
+            {
+                return Results.NotFound();
+            }
+
+            foreach (var item in items)
+            {
+                var storedItem = stored(item);
+                var list = Store.ListOf(itemsByJob, jobId(item));
+                list.RemoveAll(older => dmsId(older) == dmsId(storedItem));
+                list.Add(storedItem);
+            }
+
+            return Results.Ok();
         }
 
         /// <summary>
