@@ -1,4 +1,5 @@
 // Stand-in server: the catalog paths, over the small tables in catalog.json beside it.
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace DmsCloudStub
@@ -7,7 +8,8 @@ namespace DmsCloudStub
     {
         public static void MapCatalog(this WebApplication app)
         {
-            var tables = JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "catalog.json"))).AsObject();
+            var tables = JsonNode.Parse(File.ReadAllText(Path.Combine(app.Environment.ContentRootPath, "catalog.json")),
+                documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
 
             app.MapGet("/api/catalog/{entity}/feed", (string entity, int pageNumber, int pageSize, string sortBy, string sortOrder, DateTimeOffset? updatedAfter) =>
                 tables[entity] is JsonArray rows
