@@ -66,13 +66,13 @@ app.MapPost("/auth/tokens", async (HttpRequest request) =>
 });
 
 app.MapGet("/auth/companies/by-email/{email}/v2", (string email) =>
-    store.Companies.FirstOrDefault(c => c.RootUserActivated && string.Equals(c.Email, email, StringComparison.OrdinalIgnoreCase)) is { } company
+    store.CompanyByEmail(email) is { RootUserActivated: true } company
         ? Results.Json(new { companyId = company.CompanyId })
         : Results.NotFound());
 
 app.MapPost("/auth/licenses/{email}", async (string email, HttpRequest request) =>
 {
-    var company = store.Companies.FirstOrDefault(c => string.Equals(c.Email, email, StringComparison.OrdinalIgnoreCase));
+    var company = store.CompanyByEmail(email);
     if (company == null)
     {
         return Results.NotFound();

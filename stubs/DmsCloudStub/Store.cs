@@ -49,6 +49,11 @@ namespace DmsCloudStub
             return Channels[channel.Id] = channel;
         }
 
+        public Company CompanyByEmail(string email)
+        {
+            return Companies.FirstOrDefault(c => string.Equals(c.Email, email, StringComparison.OrdinalIgnoreCase));
+        }
+
         public static List<T> ListOf<TKey, T>(Dictionary<TKey, List<T>> lists, TKey key)
         {
             return lists.TryGetValue(key, out var list) ? list : lists[key] = [];
