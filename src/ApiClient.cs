@@ -2,8 +2,8 @@
  * Base class for REST clients that share one HttpClient and turn its responses into typed results.
  * Each helper follows the same steps: set the bearer token if one is given, add any extra headers,
  * send the request, then read the body and deserialize it as JSON. The token and extra headers are
- * stored as default headers on the shared client, so they stay in place for every later call
- * through it, including calls that pass no token. The helpers differ only in what they return on
+ * set on that request alone, so calls through the shared client, even concurrent ones, do not see
+ * each other's. The helpers differ only in what they return on
  * failure, such as default, an empty string, false or a ResponseItem with a message, and in
  * whether exceptions reach the caller.
  */
@@ -22,8 +22,7 @@ namespace dmsCloudService.ApiClient
     public abstract class ApiClient
     {
         /// <summary>
-        /// Shared by every helper; changes to its default headers last for the life of this
-        /// instance.
+        /// Shared by every helper; its default headers are left as the caller configured them.
         /// </summary>
         protected readonly HttpClient client;
 
@@ -40,17 +39,18 @@ namespace dmsCloudService.ApiClient
         {
             try
             {
+                var request = new HttpRequestMessage(HttpMethod.Get, path);
                 if (accessToken != null)
                 {
-                    client.SetAuthorizationHeader(accessToken);
+                    request.SetAuthorizationHeader(accessToken);
                 }
 
                 if (headers != null && headers.Any())
                 {
-                    client.AddCustomHeader(headers);
+                    request.AddCustomHeader(headers);
                 }
 
-                var response = await client.GetAsync(path).ConfigureAwait(false);
+                var response = await client.SendAsync(request).ConfigureAwait(false);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -72,17 +72,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<ResponseItem<T>> GetResponseItem<T>(string path, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.GetAsync(path).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
 
             return await BuildApiItemResponse<T>(response);
         }
@@ -92,17 +93,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<string> Get(string path, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.GetAsync(path).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
 
             if (response.IsSuccessStatusCode)
             {
@@ -119,17 +121,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<bool> PingGet(string path, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.GetAsync(path).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
             return response.IsSuccessStatusCode;
         }
 
@@ -138,17 +141,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<bool> Post(string path, HttpContent content, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.PostAsync(path, content).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
             return response.IsSuccessStatusCode;
         }
 
@@ -158,19 +162,20 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<ResponseItem<T>> Post<T>(string path, HttpContent content, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
             try
             {
-                var response = await client.PostAsync(path, content);
+                var response = await client.SendAsync(request);
 
                 return await BuildApiItemResponse<T>(response);
             }
@@ -189,17 +194,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<T> PostWithResult<T>(string path, HttpContent content, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.PostAsync(path, content).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
 
             if (response.IsSuccessStatusCode)
             {
@@ -217,17 +223,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<Tuple<HttpStatusCode, T>> PostWithResultAndStatusCode<T>(string path, HttpContent content, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = content };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.PostAsync(path, content).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
 
             if (response.IsSuccessStatusCode)
             {
@@ -244,17 +251,18 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<bool> Put(string path, HttpContent content, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Put, path) { Content = content };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
-            var response = await client.PutAsync(path, content).ConfigureAwait(false);
+            var response = await client.SendAsync(request).ConfigureAwait(false);
             return response.IsSuccessStatusCode;
         }
 
@@ -264,19 +272,20 @@ namespace dmsCloudService.ApiClient
         /// </summary>
         protected async Task<ResponseItem<T>> PostFormUrlEncoded<T>(string path, FormUrlEncodedContent form, string accessToken = null, IDictionary<string, string> headers = null)
         {
+            var request = new HttpRequestMessage(HttpMethod.Post, path) { Content = form };
             if (accessToken != null)
             {
-                client.SetAuthorizationHeader(accessToken);
+                request.SetAuthorizationHeader(accessToken);
             }
 
             if (headers != null && headers.Any())
             {
-                client.AddCustomHeader(headers);
+                request.AddCustomHeader(headers);
             }
 
             try
             {
-                var response = await client.PostAsync(path, form);
+                var response = await client.SendAsync(request);
 
                 return await BuildApiItemResponse<T>(response);
             }

@@ -1,9 +1,8 @@
 /*
  * Client for the service's auth endpoints, built on the shared ApiClient helpers. Apart from the
  * licence listing, each public method first gets a fresh token through the client-credentials
- * request, then calls its own endpoint with that token. Because the token is set on the shared
- * HttpClient, it also stays on the client for later calls. Responses whose shape has no class here
- * are read as dynamic and their fields are picked out at run time.
+ * request, then calls its own endpoint with that token, set on that request alone. Responses
+ * whose shape has no class here are read as dynamic and their fields are picked out at run time.
  */
 using System;
 using dmsCloudService.ApiClient.Responses;
@@ -87,8 +86,7 @@ namespace dmsCloudService.ApiClient
         }
 
         /// <summary>
-        /// Passes no access token, so no new Authorization header is set, though one from an
-        /// earlier call may still be on the client.
+        /// Passes no access token, so the request has no Authorization header.
         /// </summary>
         public async Task<ResponseItem<string>> GetAccessTokenByClientCredentials()
         {

@@ -1,35 +1,43 @@
+using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
-using dmsCloudService.Extensions;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace dmsCloudService.ApiClient.Tests
 {
     public class HttpClientExtensionsTests
     {
-        [Fact]
-        public void AddCustomHeaderKeepsTheFirstValue()
+        /// <summary>
+        /// Keeps each request and answers it with an empty JSON object.
+        /// </summary>
+        private class RecordingHandler : HttpMessageHandler
         {
-            var client = new HttpClient();
-            client.AddCustomHeader(new Dictionary<string, string> { ["X-Tenant"] = "first" });
-            client.AddCustomHeader(new Dictionary<string, string> { ["X-Tenant"] = "second", ["X-Other"] = "other" });
+            public List<HttpRequestMessage> Requests { get; } = new List<HttpRequestMessage>();
 
-            Assert.Equal(new[] { "first" }, client.DefaultRequestHeaders.GetValues("X-Tenant").ToArray());
-            Assert.Equal(new[] { "other" }, client.DefaultRequestHeaders.GetValues("X-Other").ToArray());
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                Requests.Add(request);
+                return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{}") });
+            }
         }
 
         [Fact]
-        public void SetAuthorizationHeaderSetsBearerAndClearsAccept()
+        public async Task EachRequestCarriesOnlyItsOwnTokenAndHeaders()
         {
-            var client = new HttpClient();
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            var handler = new RecordingHandler();
+            var api = new DmsCloudApiClient(new HttpClient(handler) { BaseAddress = new Uri("http://localhost/") });
 
-            client.SetAuthorizationHeader("token-1");
+            await api.GetDatabaseInfo("token-a", new Dictionary<string, string> { ["X-Tenant"] = "a" });
+            await api.GetDatabaseInfo("token-b", new Dictionary<string, string> { ["X-Tenant"] = "b" });
+            await api.PingCloudApi();
 
-            Assert.Equal("Bearer token-1", client.DefaultRequestHeaders.Authorization.ToString());
-            Assert.Empty(client.DefaultRequestHeaders.Accept);
+            Assert.Equal("Bearer token-b", handler.Requests[1].Headers.Authorization.ToString());
+            Assert.Equal(new[] { "b" }, handler.Requests[1].Headers.GetValues("X-Tenant"));
+            Assert.Null(handler.Requests[2].Headers.Authorization);
+            Assert.False(handler.Requests[2].Headers.Contains("X-Tenant"));
         }
     }
 }

@@ -1,6 +1,5 @@
 /*
- * Extension methods that change an HttpClient's default headers, so every later request through
- * that client carries them; ApiClient calls them before sending.
+ * Extension methods that set the headers of one request; ApiClient calls them before sending it.
  */
 using System;
 using System.Collections.Generic;
@@ -11,33 +10,33 @@ namespace dmsCloudService.Extensions
 {
     public static class HttpClientExtensions
     {
-        public static void SetAuthorizationHeader(this HttpClient client, string accessToken)
+        public static void SetAuthorizationHeader(this HttpRequestMessage request, string accessToken)
         {
-            if (client == null)
+            if (request == null)
             {
-                throw new ArgumentNullException(nameof(client));
+                throw new ArgumentNullException(nameof(request));
             }
 
-            client.DefaultRequestHeaders.Accept.Clear();
+            request.Headers.Accept.Clear();
 
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
         }
 
-        public static void AddCustomHeader(this HttpClient client, IDictionary<string, string> headers)
+        public static void AddCustomHeader(this HttpRequestMessage request, IDictionary<string, string> headers)
         {
-            if (client == null)
+            if (request == null)
             {
-                throw new ArgumentNullException(nameof(client));
+                throw new ArgumentNullException(nameof(request));
             }
 
             // A null dictionary throws here; ApiClient only passes non-null, non-empty ones.
             foreach (var headerItem in headers)
             {
-                // A header name already present keeps its first value, so a later call cannot
-                // change it.
-                if (!client.DefaultRequestHeaders.Contains(headerItem.Key))
+                // A header name already present on the request, such as Authorization, keeps its
+                // value.
+                if (!request.Headers.Contains(headerItem.Key))
                 {
-                    client.DefaultRequestHeaders.Add(headerItem.Key, headerItem.Value);
+                    request.Headers.Add(headerItem.Key, headerItem.Value);
                 }
             }
         }
