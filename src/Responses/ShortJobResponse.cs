@@ -20,7 +20,7 @@ namespace dmsCloudService.ApiClient.Responses
             {
                 if (string.IsNullOrEmpty(Identifier) || Identifier.Length != 15)
                 {
-                    return StartTime.Value.ToString("yyyyMMdd_HHmmss");
+                    return StartTime?.ToString("yyyyMMdd_HHmmss") ?? Identifier;
                 }
 
                 return Identifier;
