@@ -206,8 +206,8 @@ namespace dmsCloudService.ApiClient
 					senderMessageId = e.SenderMessageID,
 					senderName = e.SenderName,
 					senderUid = e.SenderUID,
-					senderDateTimeUtc = new DateTimeOffset(e.SenderDateTimeUTC, DateTimeProvider.GetOffset(dmsJob.StartDateTime)),
-					modificationDateTimeUtc = new DateTimeOffset(e.ModificationDateTimeUTC, DateTimeProvider.GetOffset(dmsJob.StartDateTime)),
+					senderDateTimeUtc = new DateTimeOffset(DateTime.SpecifyKind(e.SenderDateTimeUTC, DateTimeKind.Utc)),
+					modificationDateTimeUtc = new DateTimeOffset(DateTime.SpecifyKind(e.ModificationDateTimeUTC, DateTimeKind.Utc)),
 					isDeleted = e.IsDeleted,
 					requiresSpecialPrivileges
 				})
@@ -252,7 +252,7 @@ namespace dmsCloudService.ApiClient
 					property_Key = jp.Property_Key,
 					_internal = jp.Internal,
 					isDeleted = jp.IsDeleted,
-					modificationDateTimeUtc = new DateTimeOffset(jp.ModificationDateTimeUTC, DateTimeProvider.GetOffset(dmsJob.StartDateTime)),
+					modificationDateTimeUtc = new DateTimeOffset(DateTime.SpecifyKind(jp.ModificationDateTimeUTC, DateTimeKind.Utc)),
 					requiresSpecialPrivileges
 				})
 			}), Encoding.UTF8, "application/json");
@@ -301,7 +301,7 @@ namespace dmsCloudService.ApiClient
 			var url = string.Format(CatalogFeedUrl, entity, pageNumber, pageSize, sortBy, sortOrder);
 			if (updatedAfter.HasValue)
 			{
-				url += string.Format("&updatedAfter={0:o}", updatedAfter.Value);
+				url += string.Format("&updatedAfter={0}", Uri.EscapeDataString(updatedAfter.Value.ToString("o")));
 			}
 			return await Get(url, accessToken, headers);
 		}

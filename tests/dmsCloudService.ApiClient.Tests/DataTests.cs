@@ -49,6 +49,11 @@ namespace dmsCloudService.ApiClient.Tests
             return new DateTimeOffset(clockTime, TimeZoneInfo.Local.GetUtcOffset(Start)).ToUnixTimeMilliseconds();
         }
 
+        private static long UtcTimeMilliseconds(DateTime utcTime)
+        {
+            return new DateTimeOffset(utcTime, TimeSpan.Zero).ToUnixTimeMilliseconds();
+        }
+
         [Fact]
         public async Task PostedRowsAreReadBackOnceFromTheLastProcessedTime()
         {
@@ -67,7 +72,7 @@ namespace dmsCloudService.ApiClient.Tests
             Assert.Equal(new[] { 1.5, 10, 2.5, 20 }, data.Channels.Select(c => c.Value));
             Assert.Equal(new[] { "bar", "l/min", "bar", "l/min" }, data.Channels.Select(c => c.UnitCode));
             Assert.Equal(UtcMilliseconds(Start.AddSeconds(2)), data.LastProcessedTimestampUtc);
-            Assert.Equal(new DateTimeOffset(Start.AddSeconds(2), TimeSpan.Zero).ToUnixTimeMilliseconds(), data.LastProcessedTimestamp);
+            Assert.Equal(UtcTimeMilliseconds(Start.AddSeconds(2)), data.LastProcessedTimestamp);
             Assert.Empty(again.Channels);
             Assert.Equal(data.LastProcessedTimestampUtc, again.LastProcessedTimestampUtc);
         }
@@ -115,12 +120,14 @@ namespace dmsCloudService.ApiClient.Tests
             await api.PostEvents(job.Id, DmsJob, events, false, token, null);
             await api.PostEvents(job.Id, DmsJob, new[] { new Event { Id = 4, DateTime = Start, EventText = "Event 4 again", TypeOfEvent = 0, SenderDateTimeUTC = Start, ModificationDateTimeUTC = Start.AddMinutes(9) } }, false, token, null);
             var odd = await api.GetEventsByJobIdAndType(job.Id, (EventType)1, token, null);
-            var modified = await api.GetEventsByJobIdAndLastModificationTimestamp(job.Id, UtcMilliseconds(Start.AddMinutes(1)), 1, 2, token, null);
+            var modified = await api.GetEventsByJobIdAndLastModificationTimestamp(job.Id, UtcTimeMilliseconds(Start.AddMinutes(1)), 1, 2, token, null);
 
             Assert.Equal(new[] { "Event 1", "Event 3" }, odd.Events.Select(e => e.Text));
-            Assert.Equal(UtcMilliseconds(Start.AddMinutes(3)), odd.LastModification);
+            Assert.Equal(UtcMilliseconds(Start.AddMinutes(1)), odd.Events.First().Timestamp);
+            Assert.Equal(UtcTimeMilliseconds(Start), odd.Events.First().SenderDateTimeUtc);
+            Assert.Equal(UtcTimeMilliseconds(Start.AddMinutes(3)), odd.LastModification);
             Assert.Equal(new[] { "Event 3", "Event 4 again" }, modified.Events.Select(e => e.Text));
-            Assert.Equal(UtcMilliseconds(Start.AddMinutes(9)), modified.LastModification);
+            Assert.Equal(UtcTimeMilliseconds(Start.AddMinutes(9)), modified.LastModification);
         }
 
         [Fact]
@@ -137,15 +144,15 @@ namespace dmsCloudService.ApiClient.Tests
 
             await api.PostJobProperties(job.Id, DmsJob, properties, false, token, null);
             var all = await api.GetJobPropertiesByJobId(job.Id, token, null);
-            var modified = await api.GetJobPropertiesByJobIdAndLastModificationTimestamp(job.Id, UtcMilliseconds(Start.AddMinutes(1)), 0, 1, token, null);
-            var none = await api.GetJobPropertiesByJobIdAndLastModificationTimestamp(job.Id, UtcMilliseconds(Start.AddMinutes(3)), 0, 10, token, null);
+            var modified = await api.GetJobPropertiesByJobIdAndLastModificationTimestamp(job.Id, UtcTimeMilliseconds(Start.AddMinutes(1)), 0, 1, token, null);
+            var none = await api.GetJobPropertiesByJobIdAndLastModificationTimestamp(job.Id, UtcTimeMilliseconds(Start.AddMinutes(3)), 0, 10, token, null);
 
             Assert.Equal(new[] { "key1", "key2", "key3" }, all.JobProperties.Select(p => p.Key));
             Assert.True(all.JobProperties.First().Internal);
             Assert.Equal("Value 2", Assert.Single(modified.JobProperties).Value);
-            Assert.Equal(UtcMilliseconds(Start.AddMinutes(2)), modified.LastModification);
+            Assert.Equal(UtcTimeMilliseconds(Start.AddMinutes(2)), modified.LastModification);
             Assert.Empty(none.JobProperties);
-            Assert.Equal(UtcMilliseconds(Start.AddMinutes(3)), none.LastModification);
+            Assert.Equal(UtcTimeMilliseconds(Start.AddMinutes(3)), none.LastModification);
         }
 
         [Fact]
@@ -171,11 +178,13 @@ namespace dmsCloudService.ApiClient.Tests
             var api = server.Api;
 
             var feed = JObject.Parse(await api.GetCatalogFeed("sensors", 1, 2, new DateTime(2024, 2, 1, 0, 0, 0, DateTimeKind.Utc), "rangeMax", "desc", token, null));
+            var localFeed = JObject.Parse(await api.GetCatalogFeed("sensors", 1, 10, new DateTime(2024, 2, 1, 0, 0, 0, DateTimeKind.Local), null, null, token, null));
             var row = JObject.Parse(await api.GetCatalogFeedById("sensors", Guid.Parse("0b7c6a2e-1d4f-4c1a-9a51-2f0f3c9d1a02"), token, null));
             var searched = JObject.Parse(await api.GetCatalogTables(1, 10, "SENSOR", "name", "asc", token, null));
             var secondPage = JObject.Parse(await api.GetCatalogTables(2, 2, null, "rowCount", "asc", token, null));
 
             Assert.Equal(3, (int)feed["totalCount"]);
+            Assert.Equal(3, (int)localFeed["totalCount"]);
             Assert.Equal(new[] { "Thermocouple", "Flow meter" }, feed["items"].Select(r => (string)r["name"]));
             Assert.Equal("Flow meter", (string)row["name"]);
             Assert.Equal(new[] { "sensors", "sensorTypes" }, searched["items"].Select(t => (string)t["name"]));
