@@ -55,7 +55,7 @@ namespace dmsCloudService.ApiClient.Extensions
                 .RetryForeverAsync(
                     async (outcome, retryAttempt, context) =>
                     {
-                        var secondsToWait = TimeSpan.FromSeconds(2 * 1);
+                        var secondsToWait = TimeSpan.FromSeconds(2);
                         var reason = outcome.Exception?.Message ?? outcome.Result?.StatusCode.ToString();
                         Console.WriteLine($"Retry {retryAttempt} after {secondsToWait} seconds due to: {reason}");
                         await System.Threading.Tasks.Task.Delay(secondsToWait);
