@@ -210,8 +210,7 @@ namespace dmsCloudService.ApiClient
             if (response.IsSuccessStatusCode)
             {
                 var responseString = await response.Content.ReadAsStringAsync();
-                var item = JsonConvert.DeserializeObject<T>(responseString);
-                return item;
+                return JsonConvert.DeserializeObject<T>(responseString);
             }
 
             return default;
